@@ -176,12 +176,12 @@ public class AlignmentStationLabels : GH_Component, IGH_VariableParameterCompone
         var fmtRight = format.Split('+')[1];
 
         int digitsBeforePeriod;
-        // When the part after '+' holds only zeros and dots, all of them count as digits;
-        // otherwise only the characters before its decimal point count.
+        // Either way only the characters before the decimal point of the part after '+' count
+        // as digits, so the decimals never move the split.
         if (fmtRight.Replace(".", "").TrimEnd('0').Length == 0)
         {
-            // e.g. +00 in format: count all digit placeholders
-            digitsBeforePeriod = fmtRight.Replace(".", "").Length;
+            // e.g. +000.00 in format: count the three digit placeholders before the period
+            digitsBeforePeriod = fmtRight.Split('.')[0].Length;
         }
         else
         {

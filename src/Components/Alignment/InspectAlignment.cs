@@ -5,7 +5,7 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Roadrunner.Helpers;
 using Roadrunner.Parameters;
-using static Roadrunner.LandXML.Types;
+using Roadrunner.LandXML.Types;
 
 namespace Roadrunner.Components.Alignment;
 

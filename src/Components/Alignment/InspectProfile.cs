@@ -2,7 +2,7 @@ using System;
 using Grasshopper.Kernel;
 using Roadrunner.Helpers;
 using Roadrunner.Parameters;
-using static Roadrunner.LandXML.Types;
+using Roadrunner.LandXML.Types;
 
 namespace Roadrunner.Components.Alignment;
 

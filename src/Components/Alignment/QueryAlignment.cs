@@ -6,7 +6,7 @@ using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Roadrunner.LandXML.IO;
 using Roadrunner.Parameters;
-using static Roadrunner.LandXML.Types;
+using Roadrunner.LandXML.Types;
 
 namespace Roadrunner.Components.Alignment;
 

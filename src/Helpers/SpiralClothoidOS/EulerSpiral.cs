@@ -101,7 +101,7 @@ namespace Roadrunner.Helpers.SpiralClothoidOS
                 double CS = t;
                 double S = t3 * piDiv2 / 3.0;
                 double carry1 = t;
-                double carry2 = t3 * piDiv2 / 3.0;
+                double carry2 = t3 * piDiv2;
                 double cube = t2 * t2;
                 double k;
                 // The loop stops after 40 terms or once both terms fall below 1e-15.

@@ -276,8 +276,7 @@ namespace Roadrunner.LandXML.Geometry
       double outputAngle;
 
       // Returns angleX, or angleX + 2*pi when it lies below angleY. Example: angleX = -1.0, angleY
-      // = 0.5 gives 5.283. A positive angleX equal to angleY, or an angleX of exactly 0, is
-      // returned unchanged.
+      // = 0.5 gives 5.283. A non-negative angleX equal to angleY is returned unchanged.
       if (angleX < 0)
       {
         if (angleY < angleX)
@@ -289,7 +288,7 @@ namespace Roadrunner.LandXML.Geometry
           outputAngle = angleX + (2 * Math.PI);
         }
       }
-      else if (angleX < angleY && angleX > 0)
+      else if (angleX < angleY && angleX >= 0)
       {
         outputAngle = angleX + (2 * Math.PI);
       }
