@@ -19,4 +19,17 @@ public class PluginLoadTests
         Assert.NotNull(ComponentServer.GetCategoryIcon("Roadrunner"));
         Assert.Equal('R', ComponentServer.GetCategorySymbolName("Roadrunner"));
     }
+
+    [Fact]
+    public void EveryComponentAndParameterLoadsItsIcon()
+    {
+        var objects = typeof(RoadrunnerInfo).Assembly.GetTypes()
+            .Where(t => typeof(GH_DocumentObject).IsAssignableFrom(t) && !t.IsAbstract)
+            .Select(t => (GH_DocumentObject)Activator.CreateInstance(t))
+            .ToList();
+
+        Assert.Equal(12, objects.Count);
+        Assert.All(objects, o => Assert.NotNull(o.Icon_24x24));
+        Assert.Equal(objects.Count, objects.Select(o => o.ComponentGuid).Distinct().Count());
+    }
 }
