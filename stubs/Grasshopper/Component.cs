@@ -360,7 +360,8 @@ namespace Grasshopper.Kernel
             foreach (object item in data.get_Branch(data.Paths[0]))
             {
                 T value = default;
-                if (Convert(item, ref value)) list.Add(value);
+                // A null item stays null in a list of objects; a list of values has no null to hold.
+                if (item == null ? !typeof(T).IsValueType : Convert(item, ref value)) list.Add(value);
             }
             return true;
         }
