@@ -175,19 +175,9 @@ public class AlignmentStationLabels : GH_Component, IGH_VariableParameterCompone
 
         var fmtRight = format.Split('+')[1];
 
-        int digitsBeforePeriod;
-        // Either way only the characters before the decimal point of the part after '+' count
-        // as digits, so the decimals never move the split.
-        if (fmtRight.Replace(".", "").TrimEnd('0').Length == 0)
-        {
-            // e.g. +000.00 in format: count the three digit placeholders before the period
-            digitsBeforePeriod = fmtRight.Split('.')[0].Length;
-        }
-        else
-        {
-            // Otherwise count the characters before the decimal point
-            digitsBeforePeriod = fmtRight.Split('.')[0].Length;
-        }
+        // Only the characters before the decimal point of the part after '+' count as digits,
+        // so the decimals never move the split: +000.00 counts three.
+        int digitsBeforePeriod = fmtRight.Split('.')[0].Length;
 
         var power = Math.Pow(10, digitsBeforePeriod);
 

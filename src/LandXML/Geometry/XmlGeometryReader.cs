@@ -36,8 +36,10 @@ namespace Roadrunner.LandXML.IO
         switch (element.Name.LocalName)
         {
           case "Line":
-            curve = new LineCurve(Point("Start"), Point("End"));
-            segment = new LineSegment(Point("Start"), Point("End"), pieceStart);
+            Point3d lineStart = Point("Start");
+            Point3d lineEnd = Point("End");
+            curve = new LineCurve(lineStart, lineEnd);
+            segment = new LineSegment(lineStart, lineEnd, pieceStart);
             break;
 
           case "Curve":
@@ -58,14 +60,19 @@ namespace Roadrunner.LandXML.IO
             string radiusEnd = (string)element.Attribute("radiusEnd");
             string spiType = (string)element.Attribute("spiType");
             string spiralRotation = (string)element.Attribute("rot");
-            curve = XmlGeometryDecoder.FromXmlSpiral(length, radiusStart, radiusEnd, spiType, spiralRotation, Point("Start"), Point("End"), Point("PI"));
-            segment = new SpiralSegment(Point("Start"), Point("End"), Point("PI"), RRMath.ParseRadius(radiusStart), RRMath.ParseRadius(radiusEnd), spiType, spiralRotation == "cw", length, pieceStart);
+            Point3d spiralStart = Point("Start");
+            Point3d spiralEnd = Point("End");
+            Point3d spiralPi = Point("PI");
+            curve = XmlGeometryDecoder.FromXmlSpiral(length, radiusStart, radiusEnd, spiType, spiralRotation, spiralStart, spiralEnd, spiralPi);
+            segment = new SpiralSegment(spiralStart, spiralEnd, spiralPi, RRMath.ParseRadius(radiusStart), RRMath.ParseRadius(radiusEnd), spiType, spiralRotation == "cw", length, pieceStart);
             break;
 
           case "IrregularLine":
+            Point3d irregularStart = Point("Start");
+            Point3d irregularEnd = Point("End");
             List<Point3d> points = XmlGeometryDecoder.StringToPointsYX(element.Element(ns + "PntList2D")?.Value ?? string.Empty);
-            if (points.Count == 0 || points[0].DistanceTo(Point("Start")) > 1e-9) points.Insert(0, Point("Start"));
-            if (points[points.Count - 1].DistanceTo(Point("End")) > 1e-9) points.Add(Point("End"));
+            if (points.Count == 0 || points[0].DistanceTo(irregularStart) > 1e-9) points.Insert(0, irregularStart);
+            if (points[points.Count - 1].DistanceTo(irregularEnd) > 1e-9) points.Add(irregularEnd);
             curve = new PolylineCurve(points);
             segment = new IrregularLineSegment(points, pieceStart);
             break;
