@@ -58,6 +58,15 @@ public class QueryStationTests
     }
 
     [Fact]
+    public void IrregularLineStationFollowsItsLegsByLength()
+    {
+        Host.NewDocument();
+        var query = new QueryAlignment().Set(0, Host.Data("aln_irregular.xml")).Solve();
+        // Legs of 1 m then 100 m: station 61 is 50 m into the long leg.
+        Near(new Point3d(11, 50, 0), Pt(Station(query, 61.0), 0, 0));
+    }
+
+    [Fact]
     public void InternalMethodAndHeaderRowFromRightClick()
     {
         Host.NewDocument();

@@ -73,7 +73,10 @@ namespace Roadrunner.LandXML.IO
             List<Point3d> points = XmlGeometryDecoder.StringToPointsYX(element.Element(ns + "PntList2D")?.Value ?? string.Empty);
             if (points.Count == 0 || points[0].DistanceTo(irregularStart) > 1e-9) points.Insert(0, irregularStart);
             if (points[points.Count - 1].DistanceTo(irregularEnd) > 1e-9) points.Add(irregularEnd);
-            curve = new PolylineCurve(points);
+            // One line per leg, so the curve parameter runs by length along the legs.
+            var legs = new PolyCurve();
+            for (int i = 1; i < points.Count; i++) legs.Append(new LineCurve(points[i - 1], points[i]));
+            curve = legs;
             segment = new IrregularLineSegment(points, pieceStart);
             break;
 
