@@ -24,12 +24,34 @@ public class GroupByKeysTests
     public void PlusAddsValueInputWithMatchingOutputThatGroupsToo()
     {
         var group = new GroupByKeysComponent();
+        Assert.False(((IGH_VariableParameterComponent)group).CanInsertParameter(GH_ParameterSide.Input, 0));
         group.PressPlus(2);
 
         Assert.Equal("Values B", group.Params.Input[2].Name);
         Assert.Equal("Grouped Values B", group.Params.Output[2].Name);
         group.Set(0, "x", "y", "x").Set(1, 1, 2, 3).Set(2, "p", "q", "r").Solve();
         Assert.Equal(new Dictionary<string, string> { ["{0;0}"] = "p,r", ["{0;1}"] = "q" }, Branches(group, 2));
+    }
+
+    [Fact]
+    public void NullKeyGroupsWithEmptyText()
+    {
+        var group = new GroupByKeysComponent().Set(0, "a", null, "", "a").Set(1, 1, 2, 3, 4).Solve();
+
+        Assert.Equal(new Dictionary<string, string> { ["{0;0}"] = "1,4", ["{0;1}"] = "2,3" }, Branches(group, 1));
+    }
+
+    [Fact]
+    public void MinusDropsAnOutputTogetherWithItsWires()
+    {
+        var group = new GroupByKeysComponent();
+        group.PressPlus(2);
+        var downstream = new Grasshopper.Kernel.Parameters.Param_GenericObject();
+        downstream.AddSource(group.Params.Output[2]);
+        group.PressMinus(2);
+
+        Assert.Equal(2, group.Params.Output.Count);
+        Assert.Empty(downstream.Sources);
     }
 
     [Fact]

@@ -4,6 +4,7 @@ using Rhino;
 using Rhino.Geometry;
 using Roadrunner.Components.Util;
 using Roadrunner.Helpers;
+using Roadrunner.Helpers.SpiralClothoidOS;
 
 namespace Roadrunner.Tests;
 
@@ -68,6 +69,24 @@ public class HelperTests
     {
         Host.NewDocument().ModelAbsoluteTolerance = tolerance;
         Assert.Equal(expected, SegmentReportFormat.CoordinateDecimals());
+    }
+
+    [Fact]
+    public void MirroredSpiralsReflectInPlanWhateverTheDirectionPointElevation()
+    {
+        Point3d start = new(0, 0, 5), east = new(10, 0, 5), eastAndUp = new(10, 0, 25);
+        var generators = new Func<Point3d, bool, List<Point3d>>[]
+        {
+            (direction, mirror) => new ClothoidGenerator().GeneratePoints(start, direction, 50, 0, 200, 5, mirror),
+            (direction, mirror) => new BlossGenerator().GeneratePoints(start, direction, 50, 0, 200, 5, mirror),
+            (direction, mirror) => new BiquadraticGenerator().GeneratePoints(start, direction, 50, 0, 200, 5, mirror),
+        };
+        foreach (var generate in generators)
+        {
+            var expected = generate(east, false).Select(p => new Point3d(p.X, -p.Y, p.Z)).ToList();
+            var actual = generate(eastAndUp, true);
+            Assert.All(expected.Zip(actual, (e, a) => e.DistanceTo(a)), d => Assert.True(d < 1e-9, $"{d}"));
+        }
     }
 
     [Fact]

@@ -48,6 +48,21 @@ public class InspectTests
     }
 
     [Fact]
+    public void InspectAlignmentReportsStartOfRepeatedAndZeroLengthLegs()
+    {
+        Host.NewDocument();
+        var query = new QueryAlignment().Set(0, Host.Data("aln_irregular.xml")).Solve();
+        var inspect = new InspectAlignment().Set(0, query.Out(0)[1]).Solve();
+
+        Assert.Equal(new[]
+        {
+            "1/3 | IrregularLine | 0 | 10 | 0.000,0.000 | 10.000,0.000 | 10 | INF | INF | N/A",
+            "2/3 | Line | 10 | 10 | 10.000,0.000 | 10.000,0.000 | 0 | INF | INF | N/A",
+            "3/3 | Line | 10 | 20 | 10.000,0.000 | 20.000,0.000 | 10 | INF | INF | N/A",
+        }, Rows(inspect));
+    }
+
+    [Fact]
     public void InspectAlignmentMenuSwitchesStationingAndHeaderAndRoundTripKeepsThem()
     {
         Host.NewDocument();

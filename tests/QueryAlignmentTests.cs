@@ -1,3 +1,4 @@
+using System.Globalization;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Rhino;
@@ -145,12 +146,14 @@ public class QueryAlignmentTests
         var query = Query(Host.Data("aln_curves.xml"));
 
         // L50, INF -> R200 from (0,0) heading east; every law turns L/(2R) = 0.125 rad in total.
+        // The compound clothoid R300 -> R299 has Fresnel arguments near 4, past the power series.
         // Ends and mid-length points come from integrating each curvature law independently.
         var cases = new (string Type, Point3d End, Point3d Mid, double Turn)[]
         {
             ("clothoid", new(49.921931494, 2.081009340, 0), new(24.997559, 0.260399, 0), 0.125),
             ("bloss", new(49.928748253, 1.872849920, 0), new(24.998934, 0.156244, 0), 0.125),
             ("biquadratic", new(49.930142821, -1.820795780, 0), new(24.999225, -0.130205, 0), -0.125),
+            ("clothoid", new(49.768260575, 4.161636945, 0), new(24.971039, 1.041643, 0), 0.166945373),
         };
         for (int i = 0; i < cases.Length; i++)
         {
@@ -166,18 +169,40 @@ public class QueryAlignmentTests
         }
     }
 
-    [Fact]
-    public void CcwArcEndingDueEastOfCentreSweepsThreeQuarters()
+    [Theory]
+    [InlineData(4, -1)]
+    [InlineData(5, 1)]
+    public void ArcFromDueNorthOfCentreSweepsThreeQuartersEitherWay(int index, double side)
     {
         Host.NewDocument();
         var query = Query(Host.Data("aln_curves.xml"));
-        LXmlAlignment arc = Alignment(query, 3);
+        LXmlAlignment arc = Alignment(query, index);
 
-        // Centre (10,20), R10, from due north ccw through west and south to due east.
+        // Centre (10,20), R10, from due north ccw (side -1) through west and south to due east, or
+        // cw (side 1) through east and south to due west.
         Assert.Equal(1.5 * Math.PI * 10, arc.Curve2d.GetLength(), 6);
         double h = 10 / Math.Sqrt(2);
-        Near(new Point3d(10 - h, 20 - h, 0), arc.Curve2d.PointAt(arc.Curve2d.Domain.Mid), 1e-6);
-        Near(new Point3d(20, 20, 0), arc.Curve2d.PointAtEnd, 1e-6);
+        Near(new Point3d(10, 30, 0), arc.Curve2d.PointAtStart, 1e-6);
+        Near(new Point3d(10 + side * h, 20 - h, 0), arc.Curve2d.PointAt(arc.Curve2d.Domain.Mid), 1e-6);
+        Near(new Point3d(10 - side * 10, 20, 0), arc.Curve2d.PointAtEnd, 1e-6);
         Assert.Empty(query.Messages(GH_RuntimeMessageLevel.Error));
+    }
+
+    [Fact]
+    public void FileNumbersReadAlikeUnderCommaDecimalCulture()
+    {
+        Host.NewDocument();
+        CultureInfo saved = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            LXmlAlignment compound = Alignment(Query(Host.Data("aln_curves.xml")), 3);
+            Near(new Point3d(49.768260575, 4.161636945, 0), compound.Curve2d.PointAtEnd, 1e-6);
+            Assert.Equal(299, ((SpiralSegment)compound.Segments[0]).RadiusEnd);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = saved;
+        }
     }
 }

@@ -47,6 +47,20 @@ public class StationLabelsTests
         Assert.True(new Point3d(minor[7].X, minor[7].Y, 0).DistanceTo(arcEnd) < 1e-3);
     }
 
+    [Fact]
+    public void EquationAheadBelowBackKeepsLabelsOfBothSidesWhereTheyLie()
+    {
+        Host.NewDocument();
+        var query = new QueryAlignment().Set(0, Host.Data("station_equations.xml")).Solve();
+        var labels = new AlignmentStationLabels().Set(0, query.Out(0)[2]).Set(2, 100.0).Set(3, 50.0).Solve();
+
+        // Back 200, ahead 150 at internal 200: displayed 150 to 200 occurs on both sides.
+        Assert.Equal(new[] { "0", "100", "200/150", "250" }, Text(labels, 1));
+        Assert.Equal(new[] { 0.0, 100, 200, 300 }, Points(labels, 0).Select(p => Math.Round(p.X, 6)));
+        Assert.Equal(new[] { "50", "150", "200" }, Text(labels, 3));
+        Assert.Equal(new[] { 50.0, 150, 250 }, Points(labels, 2).Select(p => Math.Round(p.X, 6)));
+    }
+
     [Theory]
     [InlineData("{0:0.00}", "1000.00", "1350.00", "1025.00")]
     [InlineData("0+000.00", "1+000.00", "1+350.00", "1+025.00")]

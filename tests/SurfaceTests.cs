@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
@@ -105,6 +106,27 @@ public class SurfaceTests
         Assert.Equal(GridPoints, MeshAt(query, 1).Vertices.ToArray());
         Assert.Equal(new MeshFace(0, 1, 2, 3), Assert.Single(MeshAt(query, 1).Faces));
         Assert.Empty(query.Messages(GH_RuntimeMessageLevel.Error));
+    }
+
+    [Fact]
+    public void ExportUnderCommaDecimalCultureWritesLandXmlNumbersThatReadBack()
+    {
+        Host.NewDocument();
+        string dir = TempDir();
+        Point3d[] points = { new(0.5, 0.25, 1.75), new(10.5, 0.25, 2), new(10.5, 10.25, 3.5) };
+        CultureInfo saved = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            var export = new ExportSurface().Set(0, true).Set(2, dir).Set(3, "terrain").Set(4, "Srf").Set(5, MeshOf(points, new[] { 0, 1, 2 })).Solve();
+
+            Assert.Equal("0.25 0.5 1.75", XElement.Load(Path.Combine(dir, "terrain.xml")).Descendants(Ns + "P").First().Value);
+            Assert.Equal(points, MeshAt(new QuerySurface().Wire(0, export, 0).Solve(), 0).Vertices.ToArray());
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = saved;
+        }
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using Rhino;
 using Rhino.Geometry;
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace Roadrunner.Helpers
@@ -47,8 +48,8 @@ namespace Roadrunner.Helpers
                 return 0.0;
             }
 
-            // Parsing follows the current culture's number format.
-            if (double.TryParse(radiusString, out double radius))
+            // Parsing uses the invariant number format, the one radii are written in.
+            if (double.TryParse(radiusString, NumberStyles.Float, CultureInfo.InvariantCulture, out double radius))
             {
                 return radius;
             }

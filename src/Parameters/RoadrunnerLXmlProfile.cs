@@ -10,12 +10,11 @@ using System.Drawing;
 namespace Roadrunner.Parameters
 {
     /// <summary>
-    /// Parameter for profile goo. Its category and subcategory arguments are in the opposite order
-    /// to those of the alignment parameter.
+    /// Parameter for profile goo, filed beside the alignment parameter.
     /// </summary>
     public class RoadrunnerLXmlProfile : GH_Param<GooLXmlProfile>, IGH_PreviewObject, IGH_BakeAwareObject
     {
-        public RoadrunnerLXmlProfile() : base("Roadrunner Profile", "RRP", "Profile Object storing profile's information and geometry", "Roadrunner", "Params", GH_ParamAccess.item)
+        public RoadrunnerLXmlProfile() : base("Roadrunner Profile", "RRP", "Profile Object storing profile's information and geometry", "Params", "Roadrunner", GH_ParamAccess.item)
         {
         }
         public override Guid ComponentGuid => new Guid("9c337dbb-f10f-482a-aa5b-2e9b51a6f85f");

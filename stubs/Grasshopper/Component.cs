@@ -154,7 +154,11 @@ namespace Grasshopper.Kernel
         /// <summary>Removes the parameter; when isolate is true its wires go too.</summary>
         public bool UnregisterOutputParameter(IGH_Param param, bool isolate)
         {
-            if (isolate) param.Sources.Clear();
+            if (isolate)
+            {
+                foreach (IGH_Param recipient in param.Recipients) recipient.Sources.Remove(param);
+                param.Recipients.Clear();
+            }
             return Output.Remove(param);
         }
     }

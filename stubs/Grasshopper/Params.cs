@@ -25,6 +25,7 @@ namespace Grasshopper.Kernel
         bool Optional { get; set; }
         IGH_Structure VolatileData { get; }
         IList<IGH_Param> Sources { get; }
+        IList<IGH_Param> Recipients { get; }
         /// <summary>Wires this parameter to another one's data, as a wire on the canvas does.</summary>
         void AddSource(IGH_Param source);
         /// <summary>Sets one item, wrapped in the parameter's goo; the branch is padded with nulls.</summary>
@@ -124,8 +125,13 @@ namespace Grasshopper.Kernel
         public bool Optional { get; set; }
         public IGH_Structure VolatileData => _data;
         public IList<IGH_Param> Sources { get; } = new List<IGH_Param>();
+        public IList<IGH_Param> Recipients { get; } = new List<IGH_Param>();
 
-        public void AddSource(IGH_Param source) => Sources.Add(source);
+        public void AddSource(IGH_Param source)
+        {
+            Sources.Add(source);
+            source.Recipients.Add(this);
+        }
 
         public void SetPersistentData(params object[] values)
         {

@@ -61,6 +61,8 @@ namespace Rhino.Geometry
         public Vector3d TangentAtEnd => TangentAt(Dom.T1);
 
         public Curve DuplicateCurve() => Copy();
+        /// <summary>Turns the curve around within the same domain.</summary>
+        public virtual bool Reverse() { Nat = new Interval(Nat.T1, Nat.T0); return true; }
         public override GeometryBase Duplicate() => Copy();
         public override bool Transform(Transform xform) { Xform(xform); return true; }
         public virtual NurbsCurve ToNurbsCurve() => IsValid ? SmoothNurbs() : null;

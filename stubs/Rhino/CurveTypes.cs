@@ -64,6 +64,14 @@ namespace Rhino.Geometry
 
         public override bool IsArc(double tolerance) => IsValid;
 
+        /// <summary>Mirrors the plane's Y axis, so the reversed arc keeps an increasing angle domain.</summary>
+        public override bool Reverse()
+        {
+            arc.Plane = new Plane(arc.Plane.Origin, arc.Plane.XAxis, -arc.Plane.YAxis);
+            Nat = new Interval(-Nat.T1, -Nat.T0);
+            return true;
+        }
+
         public override BoundingBox GetBoundingBox(bool accurate)
         {
             var box = base.GetBoundingBox(accurate);

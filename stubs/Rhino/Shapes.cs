@@ -74,8 +74,8 @@ namespace Rhino.Geometry
     }
 
     /// <summary>
-    /// A circular arc sweeping from AngleDomain.T0 to AngleDomain.T1 about the plane normal; a
-    /// decreasing angle domain sweeps clockwise.
+    /// A circular arc sweeping from AngleDomain.T0 to AngleDomain.T1 about the plane normal; it is
+    /// valid only for an increasing angle domain of at most 2*pi.
     /// </summary>
     public struct Arc
     {
@@ -103,11 +103,11 @@ namespace Rhino.Geometry
         public double Radius { get; set; }
         public Interval AngleDomain { get; set; }
         public Point3d Center => Plane.Origin;
-        public double Length => Radius * Math.Abs(AngleDomain.Length);
+        public double Length => Radius * AngleDomain.Length;
         public static Arc Unset => default;
 
         public bool IsValid => RhinoMath.IsValidDouble(Radius) && Radius > 0 && Plane.IsValid && AngleDomain.IsValid
-            && AngleDomain.Length != 0 && Math.Abs(AngleDomain.Length) <= 2 * Math.PI * (1 + 1e-12);
+            && AngleDomain.Length > 0 && AngleDomain.Length <= 2 * Math.PI * (1 + 1e-12);
 
         public Point3d PointAt(double angle) => new Circle(Plane, Radius).PointAt(angle);
     }

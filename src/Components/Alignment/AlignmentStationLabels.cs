@@ -192,10 +192,10 @@ public class AlignmentStationLabels : GH_Component, IGH_VariableParameterCompone
     }
 
     // Build the station list for the alignment segment by segment
-    private List<(double station, bool isMajor, string stationEquationFormatStr)> BuildStations(
+    private List<(double station, bool isMajor, string stationEquationFormatStr, double internalStation)> BuildStations(
         LXmlAlignment alignment, double major, double minor)
     {
-        var stations = new List<(double station, bool isMajor, string stationEquationFormatStr)>();
+        var stations = new List<(double station, bool isMajor, string stationEquationFormatStr, double internalStation)>();
         double domainStart = alignment.StartEndStation.Min;
         double tol = 1e-6;
 
@@ -260,16 +260,19 @@ public class AlignmentStationLabels : GH_Component, IGH_VariableParameterCompone
                 }
             }
 
-            stations.Add((segStart, true, eqFmt));
+            // A displayed station can recur after an equation whose ahead station is below its
+            // back station, so each entry also keeps its internal station, from this segment's start.
+            double toInternal = (s > 0 ? alignment.StaEquations[s - 1].StaInternal : domainStart) - segStart;
+            stations.Add((segStart, true, eqFmt, segStart + toInternal));
 
             for (double ch = segStart + major; ch < segEnd - tol; ch += major)
             {
                 // Minors fill the gap before each major and stop short of it by tol, so no minor
                 // lands on a major.
                 for (double minorCh = ch - major + minor; minorCh < ch - tol; minorCh += minor)
-                    stations.Add((minorCh, false, null));
+                    stations.Add((minorCh, false, null, minorCh + toInternal));
 
-                stations.Add((ch, true, null));
+                stations.Add((ch, true, null, ch + toInternal));
             }
 
             // Finds the last major strictly inside the segment so that the trailing minors run
@@ -279,20 +282,20 @@ public class AlignmentStationLabels : GH_Component, IGH_VariableParameterCompone
             if (lastMajor >= segEnd - tol) lastMajor -= major;
 
             for (double minorCh = lastMajor + minor; minorCh < segEnd - tol; minorCh += minor)
-                stations.Add((minorCh, false, null));
+                stations.Add((minorCh, false, null, minorCh + toInternal));
 
             // Only the final segment gets an end label, because each inner end is the next
             // segment's equation label.
             if (isLastSegment)
-                stations.Add((segEnd, true, null));
+                stations.Add((segEnd, true, null, segEnd + toInternal));
         }
 
-        // Deduplicate - first occurrence wins
+        // Deduplicate by place on the alignment - first occurrence wins
         // Prefers station marked as major
         return stations
-            .GroupBy(s => Math.Round(s.station, 6))
+            .GroupBy(s => Math.Round(s.internalStation, 6))
             .Select(g => g.OrderByDescending(s => s.isMajor).First())
-            .OrderBy(s => s.station)
+            .OrderBy(s => s.internalStation)
             .ToList();
     }
 
@@ -301,15 +304,11 @@ public class AlignmentStationLabels : GH_Component, IGH_VariableParameterCompone
         LXmlAlignment alignment,
         Curve planCurve,
         Curve profileCurve,
-        double displayedStation,
+        double internalSta,
         bool hasProfile,
         out Point3d point)
     {
         point = Point3d.Unset;
-
-        // Find corresponding point in internal station system
-        if (!alignment.ToInternalStation(displayedStation, out double internalSta, out string error))
-            return false;
 
         var planPoint = planCurve.PointAt(internalSta);
 
@@ -425,9 +424,9 @@ public class AlignmentStationLabels : GH_Component, IGH_VariableParameterCompone
         var minorPts = new List<GH_Point>();
         var minorTxt = new List<GH_String>();
 
-        foreach (var (station, isMajor, eqLabel) in stations)
+        foreach (var (station, isMajor, eqLabel, internalStation) in stations)
         {
-            if (!TryGetPoint(alignment, planCurve, profileCurve, station, hasProfile, out Point3d pt))
+            if (!TryGetPoint(alignment, planCurve, profileCurve, internalStation, hasProfile, out Point3d pt))
                 continue;
 
             // An equation label replaces the custom format at that station.

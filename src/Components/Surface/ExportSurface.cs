@@ -105,7 +105,8 @@ namespace Roadrunner.Components.Surface
             }
 
             // 5. Construct the full file path
-            string path = Path.Combine(directory, Path.ChangeExtension(fileName, ".xml"));
+            // The name is taken whole, dots included; only a given .xml is not added twice.
+            string path = Path.Combine(directory, fileName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase) ? fileName : fileName + ".xml");
 
             // 6. Check for existing file and overwrite flag
             if (!overwrite && File.Exists(path))

@@ -81,6 +81,8 @@ namespace Roadrunner.Components.Surface
                         // and mesh outputs use the per-file sub-path, so the two tree shapes
                         // differ.
                         fileUnitsTree.Append(null, path);
+                        sufaceNameTree.Append(null, newPath);
+                        meshTree.Append(null, newPath);
                         continue;
                     }
 

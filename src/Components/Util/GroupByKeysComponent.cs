@@ -129,7 +129,8 @@ namespace Roadrunner.Components.Util
                 // ==========================================
                 for (int j = 0; j < itemCount; j++)
                 {
-                    string keyStr = ((GH_String)branchKeys[j]).Value;
+                    // A null key groups with the empty text.
+                    string keyStr = ((GH_String)branchKeys[j])?.Value ?? string.Empty;
                     // The key item is read again from the input's volatile data, so the output
                     // keeps the key goo itself rather than a rebuilt string. This assumes that
                     // tree has the same path and order as keysTree.
@@ -217,12 +218,12 @@ namespace Roadrunner.Components.Util
         }
 
         /// <summary>
-        /// Only inputs can be added by the user. Outputs are kept in step by
+        /// Only inputs after Keys can be added by the user. Outputs are kept in step by
         /// VariableParameterMaintenance.
         /// </summary>
         public bool CanInsertParameter(GH_ParameterSide side, int index)
         {
-            return side == GH_ParameterSide.Input;
+            return side == GH_ParameterSide.Input && index >= 1;
         }
 
         public bool CanRemoveParameter(GH_ParameterSide side, int index)
@@ -279,7 +280,7 @@ namespace Roadrunner.Components.Util
             {
                 // Outputs are trimmed from the end. After removing an input in the middle, the
                 // renaming loop below realigns the names.
-                Params.Output.RemoveAt(Params.Output.Count - 1);
+                Params.UnregisterOutputParameter(Params.Output[Params.Output.Count - 1], true);
             }
 
             for (int i = 1; i < Params.Input.Count; i++)

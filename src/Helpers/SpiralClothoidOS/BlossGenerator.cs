@@ -114,6 +114,7 @@ namespace Roadrunner.Helpers.SpiralClothoidOS
         private Point3d MirrorPoint(Point3d pointToMirror, Point3d lineStart, Point3d lineEnd)
         {
             Vector3d mirrorLineVector = lineEnd - lineStart;
+            mirrorLineVector.Z = 0;
             mirrorLineVector.Unitize();
             Vector3d vectorToPoint = pointToMirror - lineStart;
             Vector3d projection = vectorToPoint * mirrorLineVector * mirrorLineVector;

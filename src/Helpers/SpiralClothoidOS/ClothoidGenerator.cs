@@ -79,13 +79,14 @@ namespace Roadrunner.Helpers.SpiralClothoidOS
         }
 
         /// <summary>
-        /// Reflects the point across the line through lineStart and lineEnd, within the plane the
-        /// line shares with the point.
+        /// Reflects the point across the line through lineStart and lineEnd in plan; only the
+        /// line's XY direction is used.
         /// </summary>
         private Point3d MirrorPoint(Point3d pointToMirror, Point3d lineStart, Point3d lineEnd)
         {
             // Calculate the direction vector of the mirror line
             Vector3d mirrorLineVector = lineEnd - lineStart;
+            mirrorLineVector.Z = 0;
             mirrorLineVector.Unitize();
 
             // Calculate the vector from the line start to the point to mirror

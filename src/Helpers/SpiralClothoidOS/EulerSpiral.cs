@@ -125,7 +125,7 @@ namespace Roadrunner.Helpers.SpiralClothoidOS
             double time = halfPi * t2Even;
             double sinTime = Math.Sin(time);
             double cosTime = Math.Cos(time);
-            double sumBase = Math.PI * Math.PI / 4 * t2Even * t2Even;
+            double sumBase = Math.PI * Math.PI * t2Even * t2Even;
             double cNext = 0.0;
             double sNext = 0.0;
             double carry1e = 1 / (Math.PI * t);
@@ -134,14 +134,15 @@ namespace Roadrunner.Helpers.SpiralClothoidOS
             sNext = carry2e;
             for (int i = 1; i <= 30; i++)
             {
-                carry1e *= -(4 * i - 1) * (4 * i + 1) / sumBase;
-                carry2e *= -(4 * i + 1) * (4 * i + 3) / sumBase;
-                double cPrev = cNext;
-                double sPrev = sNext;
+                double cPrev = carry1e;
+                double sPrev = carry2e;
+                carry1e *= -(4 * i - 3) * (4 * i - 1) / sumBase;
+                carry2e *= -(4 * i - 1) * (4 * i + 1) / sumBase;
+
+                // The series is asymptotic: past its smallest term the terms grow, so it stops there.
+                if (Math.Abs(carry1e) > Math.Abs(cPrev) || Math.Abs(carry2e) > Math.Abs(sPrev)) break;
                 cNext = cNext + carry1e;
                 sNext = sNext + carry2e;
-
-                if (Math.Abs(carry1e) > Math.Abs(cNext - cPrev) || Math.Abs(carry2e) > Math.Abs(sNext - sPrev)) break;
             }
 
             // The asymptotic form expresses C and S as 0.5 plus auxiliary terms times sin and cos

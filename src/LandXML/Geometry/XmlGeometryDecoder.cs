@@ -4,6 +4,7 @@ using Roadrunner.Helpers;
 using Roadrunner.Helpers.SpiralClothoidOS;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Roadrunner.LandXML.Geometry
@@ -26,7 +27,7 @@ namespace Roadrunner.LandXML.Geometry
       string trimmedString = stringXY.Trim();
 
       // Only space separates values; tabs or commas stay inside a token, which then fails to
-      // parse. The parse uses the current culture.
+      // parse. The parse uses the invariant number format of LandXML.
       string[] values = trimmedString.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
       // A third value is accepted and ignored, so Z is always 0 here.
@@ -35,7 +36,7 @@ namespace Roadrunner.LandXML.Geometry
         throw new ArgumentException("Invalid coordinate format. Expected two space-separated values.");
       }
 
-      if (double.TryParse(values[0], out double x) && double.TryParse(values[1], out double y))
+      if (double.TryParse(values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double x) && double.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double y))
       {
         return new Point3d(x, y, 0);
       }
@@ -68,7 +69,7 @@ namespace Roadrunner.LandXML.Geometry
       }
 
       // The file gives northing first, so values[0] becomes Y and values[1] becomes X.
-      if (double.TryParse(values[1], out double X) && double.TryParse(values[0], out double Y))
+      if (double.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double X) && double.TryParse(values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double Y))
       {
         return new Point3d(X, Y, 0);
       }
@@ -100,7 +101,7 @@ namespace Roadrunner.LandXML.Geometry
         throw new ArgumentException("Invalid coordinate format. Expected three space-separated values.");
       }
 
-      if (double.TryParse(values[0], out double X) && double.TryParse(values[1], out double Y) && double.TryParse(values[2], out double Z))
+      if (double.TryParse(values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double X) && double.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double Y) && double.TryParse(values[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double Z))
       {
         return new Point3d(X, Y, Z);
       }
@@ -132,7 +133,7 @@ namespace Roadrunner.LandXML.Geometry
         throw new ArgumentException("Invalid coordinate format. Expected three space-separated values.");
       }
 
-      if (double.TryParse(values[0], out double x) && double.TryParse(values[1], out double y) && double.TryParse(values[2], out double z))
+      if (double.TryParse(values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double x) && double.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double y) && double.TryParse(values[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double z))
       {
         return new Point3d(y, x, z);
       }
@@ -163,8 +164,8 @@ namespace Roadrunner.LandXML.Geometry
 
       for (int i = 0; i < values.Length; i += 2)
       {
-        double x = double.Parse(values[i]);
-        double y = double.Parse(values[i + 1]);
+        double x = double.Parse(values[i], CultureInfo.InvariantCulture);
+        double y = double.Parse(values[i + 1], CultureInfo.InvariantCulture);
 
         outputList.Add(new Point3d(x, y, 0));
       }
@@ -193,8 +194,8 @@ namespace Roadrunner.LandXML.Geometry
       {
         // Values are read in file order (northing, easting) and swapped when the point is built,
         // so X comes from values[i + 1].
-        double y = double.Parse(values[i + 1]);
-        double x = double.Parse(values[i]);
+        double y = double.Parse(values[i + 1], CultureInfo.InvariantCulture);
+        double x = double.Parse(values[i], CultureInfo.InvariantCulture);
 
         outputList.Add(new Point3d(y, x, 0));
       }
@@ -236,14 +237,15 @@ namespace Roadrunner.LandXML.Geometry
 
           // Atan2 angles can put the end before the start, so XmlCurveIntervalAngle shifts one
           // bound by 2*pi to keep the interval increasing. For ccw the end angle is adjusted; for
-          // cw the start angle is adjusted and the interval runs from it to delta.
+          // cw the start angle is adjusted and the interval runs from delta up to it, so the arc
+          // is built from end to start and then reversed.
           if (rotation == "ccw")
           {
             arcDomain = new Interval(gamma, XmlCurveIntervalAngle(delta, gamma));
           }
           else if (rotation == "cw")
           {
-            arcDomain = new Interval(XmlCurveIntervalAngle(gamma, delta), delta);
+            arcDomain = new Interval(delta, XmlCurveIntervalAngle(gamma, delta));
           }
           else
           {
@@ -251,6 +253,7 @@ namespace Roadrunner.LandXML.Geometry
           }
 
           Curve arcRhino = new ArcCurve(new Arc(circle, arcDomain));
+          if (rotation == "cw") arcRhino.Reverse();
 
           return arcRhino;
         }
@@ -791,7 +794,7 @@ namespace Roadrunner.LandXML.Geometry
       {
         return value;
       }
-      if (double.TryParse(value, out double _))
+      if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double _))
       {
         return value;
       }

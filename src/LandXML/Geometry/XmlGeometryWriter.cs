@@ -3,6 +3,7 @@ using Rhino.Geometry.Collections;
 using Roadrunner.LandXML.Types;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml.Linq;
 
 namespace Roadrunner.LandXML.Geometry
@@ -31,8 +32,8 @@ namespace Roadrunner.LandXML.Geometry
                 new XAttribute("xmlns", Namespace),
                 new XAttribute(XNamespace.Xmlns + "xsi", xsiNs),
                 new XAttribute(xsiNs + "schemaLocation", "http://www.landxml.org/schema/LandXML-1.2 http://www.landxml.org/schema/LandXML-1.2/LandXML-1.2.xsd"),
-                new XAttribute("date", DateTime.Now.ToString("yyyy-MM-dd")),
-                new XAttribute("time", DateTime.Now.ToString("HH:mm:ss")),
+                new XAttribute("date", DateTime.Now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)),
+                new XAttribute("time", DateTime.Now.ToString("HH:mm:ss", CultureInfo.InvariantCulture)),
                 new XAttribute("version", "1.2"),
                 new XAttribute("language", "English"),
                 new XAttribute("readOnly", "false"));
@@ -52,7 +53,7 @@ namespace Roadrunner.LandXML.Geometry
             
             XElement appElement = new XElement(Namespace + "Application",
                         new XAttribute("name", "GH-Roadrunner"),
-                        new XAttribute("timestamp", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"))
+                        new XAttribute("timestamp", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture))
                 );
             landXmlElement.Add(appElement);
 
@@ -125,10 +126,10 @@ namespace Roadrunner.LandXML.Geometry
                 {
                     Point3d pt = pointCloud[i];
                     // LandXML point text is northing, easting, elevation, so Y is written before
-                    // X.
+                    // X, in the invariant number format the reader expects.
                     XElement pe = new XElement(Namespace + "P",
                         new XAttribute("id", i),
-                        string.Join(" ", new List<string> { pt.Y.ToString(), pt.X.ToString(), pt.Z.ToString() })
+                        string.Join(" ", new List<string> { pt.Y.ToString(CultureInfo.InvariantCulture), pt.X.ToString(CultureInfo.InvariantCulture), pt.Z.ToString(CultureInfo.InvariantCulture) })
                         );
 
                     pElem.Add(pe);

@@ -22,9 +22,9 @@ namespace Roadrunner.LandXML.Types
             End          = end;
             StartStation = startStation;
             Length       = start.DistanceTo(end);
-            // Coincident start and end give Length zero, and this division then fills the
-            // direction with NaN or infinity.
-            _unitDir     = (end - start) / Length;
+            // Coincident start and end give Length zero and a zero direction, so every
+            // distance evaluates to Start.
+            _unitDir     = Length > 0 ? (end - start) / Length : Vector3d.Zero;
         }
 
         public override Point3d EvaluateAt(double d) => Start + d * _unitDir;
