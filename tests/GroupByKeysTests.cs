@@ -42,16 +42,19 @@ public class GroupByKeysTests
     }
 
     [Fact]
-    public void MinusDropsAnOutputTogetherWithItsWires()
+    public void MinusDropsTheMatchingOutputTogetherWithItsWires()
     {
         var group = new GroupByKeysComponent();
         group.PressPlus(2);
-        var downstream = new Grasshopper.Kernel.Parameters.Param_GenericObject();
-        downstream.AddSource(group.Params.Output[2]);
-        group.PressMinus(2);
+        var fromA = new Grasshopper.Kernel.Parameters.Param_GenericObject();
+        var fromB = new Grasshopper.Kernel.Parameters.Param_GenericObject();
+        fromA.AddSource(group.Params.Output[1]);
+        fromB.AddSource(group.Params.Output[2]);
+        group.PressMinus(1);
 
         Assert.Equal(2, group.Params.Output.Count);
-        Assert.Empty(downstream.Sources);
+        Assert.Empty(fromA.Sources);
+        Assert.Same(group.Params.Output[1], Assert.Single(fromB.Sources));
     }
 
     [Fact]

@@ -260,7 +260,12 @@ namespace Roadrunner.Components.Util
             return param;
         }
 
-        public bool DestroyParameter(GH_ParameterSide side, int index) => true;
+        public bool DestroyParameter(GH_ParameterSide side, int index)
+        {
+            // The output beside a removed input goes with it, wires included.
+            if (side == GH_ParameterSide.Input) Params.UnregisterOutputParameter(Params.Output[index], true);
+            return true;
+        }
 
         /// <summary>
         /// Keeps output count equal to input count, then renames every pair by position. Names and
@@ -278,8 +283,8 @@ namespace Roadrunner.Components.Util
 
             while (Params.Input.Count < Params.Output.Count)
             {
-                // Outputs are trimmed from the end. After removing an input in the middle, the
-                // renaming loop below realigns the names.
+                // Any outputs left over are trimmed from the end, and the renaming loop below
+                // realigns the names.
                 Params.UnregisterOutputParameter(Params.Output[Params.Output.Count - 1], true);
             }
 
