@@ -1,4 +1,3 @@
-using System.Globalization;
 using Grasshopper.Kernel.Types;
 using Rhino;
 using Rhino.Geometry;
@@ -90,19 +89,10 @@ public class HelperTests
     }
 
     [Fact]
-    public void ReportFormatsAreInvariantWhateverTheCulture()
+    public void ReportFormatsAreInvariantWhateverTheCulture() => Host.UnderCommaDecimalCulture(() =>
     {
-        CultureInfo saved = CultureInfo.CurrentCulture;
-        try
-        {
-            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            Assert.Equal("INF", SegmentReportFormat.FormatRadius(double.PositiveInfinity));
-            Assert.Equal("200.5", SegmentReportFormat.FormatRadius(200.5));
-            Assert.Equal("1.235,-7.500", SegmentReportFormat.FormatPoint(new Point3d(1.23456, -7.5, 9), 3));
-        }
-        finally
-        {
-            CultureInfo.CurrentCulture = saved;
-        }
-    }
+        Assert.Equal("INF", SegmentReportFormat.FormatRadius(double.PositiveInfinity));
+        Assert.Equal("200.5", SegmentReportFormat.FormatRadius(200.5));
+        Assert.Equal("1.235,-7.500", SegmentReportFormat.FormatPoint(new Point3d(1.23456, -7.5, 9), 3));
+    });
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Windows.Forms;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
@@ -17,6 +18,21 @@ internal static class Host
 
     /// <summary>A fresh Rhino document in meters, tolerance 0.001, for each test that needs one.</summary>
     public static RhinoDoc NewDocument() => RhinoDoc.ActiveDoc = new RhinoDoc();
+
+    /// <summary>Runs the body under a comma-decimal culture, then restores the current one.</summary>
+    public static void UnderCommaDecimalCulture(Action body)
+    {
+        CultureInfo saved = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            body();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = saved;
+        }
+    }
 
     public static T Set<T>(this T component, int input, params object[] values) where T : GH_Component
     {

@@ -1,4 +1,3 @@
-using System.Globalization;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Rhino;
@@ -192,17 +191,11 @@ public class QueryAlignmentTests
     public void FileNumbersReadAlikeUnderCommaDecimalCulture()
     {
         Host.NewDocument();
-        CultureInfo saved = CultureInfo.CurrentCulture;
-        try
+        Host.UnderCommaDecimalCulture(() =>
         {
-            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             LXmlAlignment compound = Alignment(Query(Host.Data("aln_curves.xml")), 3);
             Near(new Point3d(49.768260575, 4.161636945, 0), compound.Curve2d.PointAtEnd, 1e-6);
             Assert.Equal(299, ((SpiralSegment)compound.Segments[0]).RadiusEnd);
-        }
-        finally
-        {
-            CultureInfo.CurrentCulture = saved;
-        }
+        });
     }
 }

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Xml.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
@@ -114,19 +113,13 @@ public class SurfaceTests
         Host.NewDocument();
         string dir = TempDir();
         Point3d[] points = { new(0.5, 0.25, 1.75), new(10.5, 0.25, 2), new(10.5, 10.25, 3.5) };
-        CultureInfo saved = CultureInfo.CurrentCulture;
-        try
+        Host.UnderCommaDecimalCulture(() =>
         {
-            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             var export = new ExportSurface().Set(0, true).Set(2, dir).Set(3, "terrain").Set(4, "Srf").Set(5, MeshOf(points, new[] { 0, 1, 2 })).Solve();
 
             Assert.Equal("0.25 0.5 1.75", XElement.Load(Path.Combine(dir, "terrain.xml")).Descendants(Ns + "P").First().Value);
             Assert.Equal(points, MeshAt(new QuerySurface().Wire(0, export, 0).Solve(), 0).Vertices.ToArray());
-        }
-        finally
-        {
-            CultureInfo.CurrentCulture = saved;
-        }
+        });
     }
 
     [Fact]
