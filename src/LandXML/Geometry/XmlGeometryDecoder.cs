@@ -338,7 +338,7 @@ namespace Roadrunner.LandXML.Geometry
     /// Builds the fillet analytically: the tangent length is R * tan(deflection / 2). Example: R =
     /// 100 at a 90 degree deflection gives tangent points 100 units back and ahead of the PVI.
     /// </summary>
-    public static Curve FromXmlCircCurve2(Point3d pvi, double radius, Point3d prevPVI, Point3d nextPVI)
+    public static Curve FromXmlCircCurveAnalytic(Point3d pvi, double radius, Point3d prevPVI, Point3d nextPVI)
     {
       Vector3d T1 = pvi - prevPVI;
       T1.Unitize();
@@ -397,9 +397,7 @@ namespace Roadrunner.LandXML.Geometry
       {
 
 
-        Point3d pC = nextPVI;
-
-        PolylineCurve pPoly = new PolylineCurve(new Point3d[] { prevPVI, pvi, pC });
+        PolylineCurve pPoly = new PolylineCurve(new Point3d[] { prevPVI, pvi, nextPVI });
 
         // Offsets are taken along X only, so lengthIn and lengthOut are horizontal distances
         // (stations) from the PVI, and the polyline is treated as a profile with X as station and
@@ -412,15 +410,15 @@ namespace Roadrunner.LandXML.Geometry
         // A plane built from a point and the X axis has X as its normal, so each one is a vertical
         // cut at a fixed station. Cutting the PVI polyline with it yields the tangent point at
         // that station.
-        Plane regenI = new Plane(pI, Vector3d.XAxis);
-        Plane regenO = new Plane(pO, Vector3d.XAxis);
-        Plane regenZI = new Plane(pZI, Vector3d.XAxis);
-        Plane regenZO = new Plane(pZO, Vector3d.XAxis);
+        Plane cutI = new Plane(pI, Vector3d.XAxis);
+        Plane cutO = new Plane(pO, Vector3d.XAxis);
+        Plane cutZI = new Plane(pZI, Vector3d.XAxis);
+        Plane cutZO = new Plane(pZO, Vector3d.XAxis);
 
-        var int1 = Rhino.Geometry.Intersect.Intersection.CurvePlane(pPoly, regenI, 0.0);
-        var int2 = Rhino.Geometry.Intersect.Intersection.CurvePlane(pPoly, regenO, 0.0);
-        var int1Z = Rhino.Geometry.Intersect.Intersection.CurvePlane(pPoly, regenZI, 0.0);
-        var int2Z = Rhino.Geometry.Intersect.Intersection.CurvePlane(pPoly, regenZO, 0.0);
+        var int1 = Rhino.Geometry.Intersect.Intersection.CurvePlane(pPoly, cutI, 0.0);
+        var int2 = Rhino.Geometry.Intersect.Intersection.CurvePlane(pPoly, cutO, 0.0);
+        var int1Z = Rhino.Geometry.Intersect.Intersection.CurvePlane(pPoly, cutZI, 0.0);
+        var int2Z = Rhino.Geometry.Intersect.Intersection.CurvePlane(pPoly, cutZO, 0.0);
 
         Point3d pA, pB, pAz, pBz;
         // Each cut must hit the polyline at exactly one point. A station outside the polyline, or
@@ -442,37 +440,37 @@ namespace Roadrunner.LandXML.Geometry
         }
 
 
-        Vector3d Vpost = pvi - pA;
-        Vector3d Vnext = pB - pvi;
+        Vector3d Vin = pvi - pA;
+        Vector3d Vout = pB - pvi;
 
-        Vpost.Unitize();
-        Vnext.Unitize();
+        Vin.Unitize();
+        Vout.Unitize();
 
         // These slopes divide by X, so a vertical tangent gives infinity or NaN; unlike
         // FromXmlParaCurve there is no guard against it.
-        double mpost = Vpost.Y / Vpost.X;
-        double mnext = Vnext.Y / Vnext.X;
+        double gradeIn = Vin.Y / Vin.X;
+        double gradeOut = Vout.Y / Vout.X;
 
         // Vertical offset from the PVI to the curve for an unsymmetric parabola, E = (g1 - g2) *
         // L1 * L2 / (2 * (L1 + L2)). Example: g1 = 0.02, g2 = -0.01, L1 = 100, L2 = 50 gives E =
         // 0.03 * 5000 / 300 = 0.5.
-        double Ex_1 = (mpost - mnext) * (lengthIn * lengthOut) / (2 * (lengthIn + lengthOut));
-        Point3d pE = new Point3d(pvi.X, pvi.Y - Ex_1, 0);
+        double midOffset = (gradeIn - gradeOut) * (lengthIn * lengthOut) / (2 * (lengthIn + lengthOut));
+        Point3d pE = new Point3d(pvi.X, pvi.Y - midOffset, 0);
 
         // Each half is a degree-2 control-point curve through the tangent point, the tangent
         // midpoint and pE, so both halves meet at pE below or above the PVI. The second list
         // starts at pE so the two halves can join.
-        IEnumerable<Point3d> post_Pts = new List<Point3d>() { pA, pAz, pE};
+        IEnumerable<Point3d> inPoints = new List<Point3d>() { pA, pAz, pE};
 
-        List<Point3d> inst_Pts = new List<Point3d>();
-        inst_Pts.Add(pE);
-        inst_Pts.Add(pBz);
-        inst_Pts.Add(pB);
+        List<Point3d> outPoints = new List<Point3d>();
+        outPoints.Add(pE);
+        outPoints.Add(pBz);
+        outPoints.Add(pB);
 
-        Curve postCurve = Curve.CreateControlPointCurve(post_Pts);
-        Curve instCurve = Curve.CreateControlPointCurve(inst_Pts);
+        Curve inCurve = Curve.CreateControlPointCurve(inPoints);
+        Curve outCurve = Curve.CreateControlPointCurve(outPoints);
 
-        IEnumerable<Curve> joinedCrvs = Curve.JoinCurves(new List<Curve> { postCurve, instCurve });
+        IEnumerable<Curve> joinedCrvs = Curve.JoinCurves(new List<Curve> { inCurve, outCurve });
 
         // More than one piece means the halves did not meet at pE within the join tolerance.
         if (joinedCrvs.Count() == 1)
@@ -534,7 +532,7 @@ namespace Roadrunner.LandXML.Geometry
         Point3d endPoint,
         Point3d pIntersection)
     {
-      // 1. Actual implementation for Clothoid/Spiral
+      // Clothoid
       if (spiType == "clothoid")
       {
         try
@@ -545,7 +543,7 @@ namespace Roadrunner.LandXML.Geometry
           // 'cw' = Clockwise = Right Turn
           if (rotation == "cw")
           {
-            return RhinoClothoid2(
+            return RhinoClothoid(
                 startPoint,
                 endPoint,
                 pIntersection,
@@ -558,7 +556,7 @@ namespace Roadrunner.LandXML.Geometry
           // 'ccw' = Counter-Clockwise = Left Turn
           else if (rotation == "ccw")
           {
-            return RhinoClothoid2(
+            return RhinoClothoid(
                 startPoint,
                 endPoint,
                 pIntersection,
@@ -578,7 +576,7 @@ namespace Roadrunner.LandXML.Geometry
           throw new Exception("Error while converting XmlSpiral to a Rhino Curve." + ex.Message);
         }
       }
-      // 2. Actual implementation for Bloss
+      // Bloss
       else if (spiType == "bloss")
       {
         try
@@ -620,7 +618,7 @@ namespace Roadrunner.LandXML.Geometry
           throw new Exception("Error while converting XmlSpiral (Bloss) to a Rhino Curve." + ex.Message);
         }
       }
-      // 3. Actual implementation for Biquadratic
+      // Biquadratic
       else if (spiType == "biquadratic")
       {
         try
@@ -670,7 +668,7 @@ namespace Roadrunner.LandXML.Geometry
 
 
 
-    private static Curve RhinoClothoid2(Point3d startPoint, Point3d endPoint, Point3d pIntersection, double radiusStart, double radiusEnd, double length, bool isCwRotation)
+    private static Curve RhinoClothoid(Point3d startPoint, Point3d endPoint, Point3d pIntersection, double radiusStart, double radiusEnd, double length, bool isCwRotation)
     {
       try
       {

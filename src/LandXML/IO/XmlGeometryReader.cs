@@ -128,7 +128,7 @@ namespace Roadrunner.LandXML.IO
           {
             "ParaCurve" => XmlGeometryDecoder.FromXmlParaCurve((double)element.Attribute("length"), pvi, prev, next),
             "UnsymParaCurve" => XmlGeometryDecoder.FromXmlUnsymParaCurve((double)element.Attribute("lengthIn"), (double)element.Attribute("lengthOut"), pvi, prev, next),
-            _ => XmlGeometryDecoder.FromXmlCircCurve2(pvi, (double)element.Attribute("radius"), prev, next),
+            _ => XmlGeometryDecoder.FromXmlCircCurveAnalytic(pvi, (double)element.Attribute("radius"), prev, next),
           };
         }
 
