@@ -54,7 +54,7 @@ namespace Roadrunner.Components.Surface
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            // 1. Declare local variables and initialize them
+            // Declare local variables and initialize them
             bool run = false;
             bool overwrite = false;
             string directory = "";
@@ -62,7 +62,7 @@ namespace Roadrunner.Components.Surface
             string surfaceName = "";
             var meshes = new List<Mesh>();
 
-            // 2. Assign input data
+            // Assign input data
             DA.GetData(0, ref run);
             DA.GetData(1, ref overwrite);
             // Missing text or mesh inputs end the solve quietly, before the Run check, so no
@@ -72,7 +72,7 @@ namespace Roadrunner.Components.Surface
             if (!DA.GetData(4, ref surfaceName)) return;
             if (!DA.GetDataList(5, meshes)) return;
 
-            // 3. Abort the solution if the Run toggle is false
+            // Abort the solution if the Run toggle is false
             if (!run)
             {
                 // Use Remark to indicate the component is intentionally idle, not erroring
@@ -80,7 +80,7 @@ namespace Roadrunner.Components.Surface
                 return;
             }
 
-            // 4. Validate inputs
+            // Validate inputs
             if (string.IsNullOrWhiteSpace(directory) || !Directory.Exists(directory))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "The provided Folder Path is invalid or does not exist.");
@@ -104,11 +104,11 @@ namespace Roadrunner.Components.Surface
                 return;
             }
 
-            // 5. Construct the full file path
+            // Construct the full file path
             // The name is taken whole, dots included; only a given .xml is not added twice.
             string path = Path.Combine(directory, fileName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase) ? fileName : fileName + ".xml");
 
-            // 6. Check for existing file and overwrite flag
+            // Check for existing file and overwrite flag
             if (!overwrite && File.Exists(path))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"File already exists and Overwrite is false. File not written to: {path}");
@@ -120,17 +120,17 @@ namespace Roadrunner.Components.Surface
 
             try
             {
-                var XmlMeshList = new List<XElement>();
+                var surfaceElements = new List<XElement>();
                 for (int i = 0; i < meshes.Count; i++)
                 {
                     // The number suffix is added only when there are several meshes, padded to
                     // three digits: name_001, name_002. A single mesh keeps the bare name.
-                    string TempName = meshes.Count > 1 ? $"{surfaceName}_{(i + 1):D3}" : surfaceName;
-                    XmlMeshList.Add(XmlGeometryWriter.MeshToXElement(TempName, meshes[i]));
+                    string name = meshes.Count > 1 ? $"{surfaceName}_{(i + 1):D3}" : surfaceName;
+                    surfaceElements.Add(XmlGeometryWriter.MeshToXElement(name, meshes[i]));
                 }
 
-                var LXmlSrf = XmlGeometryWriter.LXmlSurface(XmlMeshList);
-                XmlGeometryWriter.CeateLXml(path, LXmlSrf);
+                var surfaces = XmlGeometryWriter.LXmlSurface(surfaceElements);
+                XmlGeometryWriter.CreateLXml(path, surfaces);
 
                 DA.SetData(0, path);
             }

@@ -55,7 +55,7 @@ namespace Roadrunner.Components.Surface
             if (!DA.GetDataTree(0, out pathTree))
                 return;
 
-            GH_Structure<GH_String> sufaceNameTree = new GH_Structure<GH_String>();
+            GH_Structure<GH_String> surfaceNameTree = new GH_Structure<GH_String>();
             GH_Structure<GH_Mesh> meshTree = new GH_Structure<GH_Mesh>();
             GH_Structure<GH_String> fileUnitsTree = new GH_Structure<GH_String>();
 
@@ -67,11 +67,11 @@ namespace Roadrunner.Components.Surface
             for (int b = 0; b < pathTree.Paths.Count; b++)
             {
                 GH_Path path = pathTree.Paths[b];
-                IList indexes = pathTree.get_Branch(path); // each item is a file path
+                IList filePaths = pathTree.get_Branch(path);
 
-                for (int i = 0; i < indexes.Count; i++)
+                for (int i = 0; i < filePaths.Count; i++)
                 {
-                    var filePath = (indexes[i] as GH_String)?.Value;
+                    var filePath = (filePaths[i] as GH_String)?.Value;
                     var newPath = path.AppendElement(i);
 
                     if (string.IsNullOrEmpty(filePath))
@@ -81,7 +81,7 @@ namespace Roadrunner.Components.Surface
                         // and mesh outputs use the per-file sub-path, so the two tree shapes
                         // differ.
                         fileUnitsTree.Append(null, path);
-                        sufaceNameTree.Append(null, newPath);
+                        surfaceNameTree.Append(null, newPath);
                         meshTree.Append(null, newPath);
                         continue;
                     }
@@ -97,7 +97,7 @@ namespace Roadrunner.Components.Surface
                         fileUnitsTree.Append(null, path);
                         // Nulls keep a slot for the failed file, so the branches still line up
                         // with the inputs.
-                        sufaceNameTree.Append(null, newPath);
+                        surfaceNameTree.Append(null, newPath);
                         meshTree.Append(null, newPath);
                         continue;
                     }
@@ -105,7 +105,7 @@ namespace Roadrunner.Components.Surface
                     var unitGoo = new GH_String(reader.UnitFormat);
                     fileUnitsTree.Append(unitGoo, path);
 
-                    // Check if XML unit defers from Rhino unit format
+                    // Check if XML unit differs from Rhino unit format
                     if (!oneTimeMessage && unitGoo.Value != null && unitGoo.Value != docUnit)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"One or more LandXML file is using a different unit format (e.g., '{unitGoo.Value}') from the Rhino document ('{docUnit}').");
@@ -116,7 +116,7 @@ namespace Roadrunner.Components.Surface
                     if (surfaces == null || !surfaces.Any())
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, $"'{filePath}' does not contain Surfaces.");
-                        sufaceNameTree.Append(null, newPath);
+                        surfaceNameTree.Append(null, newPath);
                         meshTree.Append(null, newPath);
                         continue;
                     }
@@ -128,17 +128,17 @@ namespace Roadrunner.Components.Surface
                         if (surf.Surface == null)
                         {
                             AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, surf.ErrorMessage);
-                            sufaceNameTree.Append(null, newPath);
+                            surfaceNameTree.Append(null, newPath);
                             meshTree.Append(null, newPath);
                             continue;
                         }
 
-                        sufaceNameTree.Append(new GH_String(surf.Surface.Name), newPath);
+                        surfaceNameTree.Append(new GH_String(surf.Surface.Name), newPath);
                         meshTree.Append(new GH_Mesh(surf.Surface.RhinoMesh), newPath);
                     }
                 }
             }
-            DA.SetDataTree(0, sufaceNameTree);
+            DA.SetDataTree(0, surfaceNameTree);
             DA.SetDataTree(1, meshTree);
             DA.SetDataTree(2, fileUnitsTree);
         }

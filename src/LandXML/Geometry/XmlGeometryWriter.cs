@@ -21,7 +21,7 @@ namespace Roadrunner.LandXML.Geometry
         /// saves it to filepath, replacing any existing file. Date and time attributes come from
         /// the local clock.
         /// </summary>
-        public static void CeateLXml(string filepath, XElement xElement)
+        public static void CreateLXml(string filepath, XElement xElement)
         {
 
             XNamespace xsiNs = "http://www.w3.org/2001/XMLSchema-instance";
