@@ -144,13 +144,11 @@ namespace Roadrunner.Helpers
             double tol = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
 
             // Offset the Alignment in an X-Z plane - this is the same as XY in railing section.
-            double absOffset = Math.Abs(offset);
             // The profile is taken to lie in the world ZX plane, with X as station and Z as
             // elevation.
             Plane offsetPlane = Plane.WorldZX;
             // The sign of offset picks which side of the profile the copy lands on.
-            double signedOffset = offset >= 0 ? absOffset : -absOffset;
-            Curve[] offsetProfile = profileCurve.Offset(offsetPlane, signedOffset, tol, CurveOffsetCornerStyle.Sharp);
+            Curve[] offsetProfile = profileCurve.Offset(offsetPlane, offset, tol, CurveOffsetCornerStyle.Sharp);
             if (offsetProfile == null || offsetProfile.Length == 0)
             {
                 errorMessage = "Offset operation produced no result. Check profile geometry and document tolerance.";

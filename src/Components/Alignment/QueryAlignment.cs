@@ -83,7 +83,7 @@ public class QueryAlignment : GH_Component
         var unit = Rhino.RhinoDoc.ActiveDoc.GetUnitSystemName(true, false, true, false);
         // Set after the first mismatch so only one unit warning is issued per solve, whatever the
         // number of files.
-        bool unitChecker = false; // To avoid spamming for loop with warning.
+        bool unitWarned = false; // To avoid spamming for loop with warning.
 
         foreach (var branch in path.Paths)
         {
@@ -100,7 +100,7 @@ public class QueryAlignment : GH_Component
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "A file path is null or empty.");
                     // FileUnits gets a null on the input branch to keep item positions; the other
                     // outputs get nothing for this item.
-                    fileData.Append((GH_String)null, branch);
+                    fileData.Append(null, branch);
                     continue;
                 }
 
@@ -112,25 +112,25 @@ public class QueryAlignment : GH_Component
                 catch (Exception ex)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, ex.Message);
-                    fileData.Append((GH_String)null, branch);
+                    fileData.Append(null, branch);
                     // Alignment outputs get one null at index 0 so the failed file still owns a
                     // branch in every tree.
-                    alignmentData.Append((GooLXmlAlignment)null, branchIndex.AppendElement(0));
-                    staData.Append((GH_Interval)null, branchIndex.AppendElement(0));
-                    profileData.Append((GooLXmlProfile)null, branchIndex.AppendElement(0));
+                    alignmentData.Append(null, branchIndex.AppendElement(0));
+                    staData.Append(null, branchIndex.AppendElement(0));
+                    profileData.Append(null, branchIndex.AppendElement(0));
                     continue;
                 }
 
                 GH_String format = new GH_String(xml.UnitFormat);
                 fileData.Append(format, branch);
                 // A null UnitFormat never raises the warning.
-                if (unitChecker == false && format.Value != null && format.Value != unit)
+                if (unitWarned == false && format.Value != null && format.Value != unit)
                 {
                     AddRuntimeMessage(
                         GH_RuntimeMessageLevel.Warning,
                         $"One or more LandXML file is using a different unit format (e.g., '{format.Value}') from the Rhino document ('{unit}')."
                     );
-                    unitChecker = true;
+                    unitWarned = true;
                 }
 
                 if (xml.AlignmentsChecker == null || !xml.AlignmentsChecker.Any())
@@ -141,9 +141,9 @@ public class QueryAlignment : GH_Component
                     );
                     // A file without alignments still gets a null at index 0, keeping its branch
                     // present in the alignment trees.
-                    alignmentData.Append((GooLXmlAlignment)null, branchIndex.AppendElement(0));
-                    staData.Append((GH_Interval)null, branchIndex.AppendElement(0));
-                    profileData.Append((GooLXmlProfile)null, branchIndex.AppendElement(0));
+                    alignmentData.Append(null, branchIndex.AppendElement(0));
+                    staData.Append(null, branchIndex.AppendElement(0));
+                    profileData.Append(null, branchIndex.AppendElement(0));
                     continue;
                 }
 
@@ -157,9 +157,9 @@ public class QueryAlignment : GH_Component
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, alignmentChecker.ErrorMessage);
                         // A failed alignment keeps its index v with nulls, so later alignments of
                         // the same file stay at their positions.
-                        alignmentData.Append((GooLXmlAlignment)null, alignmentPath);
-                        staData.Append((GH_Interval)null, alignmentPath);
-                        profileData.Append((GooLXmlProfile)null, alignmentPath);
+                        alignmentData.Append(null, alignmentPath);
+                        staData.Append(null, alignmentPath);
+                        profileData.Append(null, alignmentPath);
                         continue;
                     }
 
@@ -179,7 +179,7 @@ public class QueryAlignment : GH_Component
                     {
                         // An alignment without profiles gets one null so its profile branch
                         // matches the alignment branch.
-                        profileData.Append((GooLXmlProfile)null, alignmentPath);
+                        profileData.Append(null, alignmentPath);
                         continue;
                     }
                     // All profiles of an alignment share its path, so that branch holds a list
@@ -189,7 +189,7 @@ public class QueryAlignment : GH_Component
                         if (profileChecker.Profile == null)
                         {
                             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, profileChecker.ErrorMessage);
-                            profileData.Append((GooLXmlProfile)null, alignmentPath);
+                            profileData.Append(null, alignmentPath);
                         }
                         else
                         {

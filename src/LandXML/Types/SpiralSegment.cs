@@ -75,31 +75,30 @@ namespace Roadrunner.LandXML.Types
             double k0 = RadiusStart == 0.0 ? 0.0 : 1.0 / RadiusStart;
             double k1 = RadiusEnd   == 0.0 ? 0.0 : 1.0 / RadiusEnd;
             double dk = k1 - k0;
-            double re = Length;
             // A zero or negative length returns the start curvature and avoids dividing by zero
             // below.
-            if (re <= 0.0) return k0;
+            if (Length <= 0.0) return k0;
 
             // Distance is clamped to [0, Length], so curvature outside the segment holds at k0 or
             // k1.
-            double l  = Math.Max(0.0, Math.Min(d, re));
-            double lo = l / re;
+            double l  = Math.Max(0.0, Math.Min(d, Length));
+            double x  = l / Length;
 
             switch (SpiType.ToLower())
             {
                 case "clothoid":     // linear interpolation.
-                    return k0 + dk * lo;
+                    return k0 + dk * x;
                 case "bloss":        // cubic interpolation.
                     // The cubic 3x² - 2x³ runs from 0 to 1 with zero slope at both ends, e.g. x =
                     // 0.5 gives 0.5.
-                    return k0 + dk * (3.0 * lo * lo - 2.0 * lo * lo * lo);
+                    return k0 + dk * (3.0 * x * x - 2.0 * x * x * x);
                 case "biquadratic":  // piecewise quadratic.
                     // The two halves meet at the midpoint: 2 * 0.5² = 0.5 from either side, so
                     // curvature there is (k0 + k1) / 2.
-                    if (l <= re / 2.0)
-                        return k0 + dk * 2.0 * lo * lo;
-                    double l3 = 1.0 - lo;
-                    return k1 - dk * 2.0 * l3 * l3;
+                    if (l <= Length / 2.0)
+                        return k0 + dk * 2.0 * x * x;
+                    double fromEnd = 1.0 - x;
+                    return k1 - dk * 2.0 * fromEnd * fromEnd;
                 default:
                     throw new NotSupportedException($"Spiral type '{SpiType}' is not supported.");
             }

@@ -357,19 +357,16 @@ namespace Roadrunner.LandXML.Types
                 Rhino.Geometry.Point3d[] parallelPoints = new Rhino.Geometry.Point3d[n];
                 bool[] validFlags = new bool[n];
 
-                Curve capturedPlanCurveForParallel = planCurve;
-                Curve capturedProfileCurveForParallel = profileCurve;
-
                 // Each index writes only its own slots, so the parallel loop needs no locking.
                 // Stations where the profile lookup fails are left out, not interpolated.
                 System.Threading.Tasks.Parallel.For(0, n, i =>
                 {
                     double station = sortedStations[i];
-                    if (!TryGetParameterAtStation(capturedProfileCurveForParallel, station, out double profileT))
+                    if (!TryGetParameterAtStation(profileCurve, station, out double profileT))
                         return;
 
-                    Rhino.Geometry.Point3d pt2d = capturedPlanCurveForParallel.PointAt(station);
-                    double z = capturedProfileCurveForParallel.PointAt(profileT).Z;
+                    Rhino.Geometry.Point3d pt2d = planCurve.PointAt(station);
+                    double z = profileCurve.PointAt(profileT).Z;
                     parallelPoints[i] = new Rhino.Geometry.Point3d(pt2d.X, pt2d.Y, z);
                     validFlags[i] = true;
                 });
