@@ -22,10 +22,10 @@ namespace Roadrunner.Helpers
         /// </summary>
         public static bool IncludesIntervalEndsTolerance(Interval outer, Interval inner, double tolerance)
         {
-            bool minInY = Math.Abs(outer.Min - inner.Min) <= tolerance;
-            bool maxInY = Math.Abs(outer.Max - inner.Max) <= tolerance;
+            bool minWithin = Math.Abs(outer.Min - inner.Min) <= tolerance;
+            bool maxWithin = Math.Abs(outer.Max - inner.Max) <= tolerance;
 
-            return minInY && maxInY;
+            return minWithin && maxWithin;
         }
 
         /// <summary>

@@ -79,9 +79,9 @@ namespace Roadrunner.Parameters
                 }
             }
 
-            int seqCount = Value.StaEquations?.Count ?? 0;
-            writer.SetInt32("StaEqCount", seqCount);
-            for (int i = 0; i < seqCount; i++)
+            int staEqCount = Value.StaEquations?.Count ?? 0;
+            writer.SetInt32("StaEqCount", staEqCount);
+            for (int i = 0; i < staEqCount; i++)
             {
                 StaEquation eq = Value.StaEquations[i];
                 GH_IWriter eChunk = writer.CreateChunk("StaEq", i);
@@ -204,11 +204,11 @@ namespace Roadrunner.Parameters
 
                 // These counts may be absent from data that lacks them, so their absence is read
                 // as zero rather than throwing.
-                int seqCount = reader.ItemExists("StaEqCount") ? reader.GetInt32("StaEqCount") : 0;
-                if (seqCount > 0)
+                int staEqCount = reader.ItemExists("StaEqCount") ? reader.GetInt32("StaEqCount") : 0;
+                if (staEqCount > 0)
                 {
-                    alignment.StaEquations = new List<StaEquation>(seqCount);
-                    for (int i = 0; i < seqCount; i++)
+                    alignment.StaEquations = new List<StaEquation>(staEqCount);
+                    for (int i = 0; i < staEqCount; i++)
                     {
                         GH_IReader eChunk = reader.FindChunk("StaEq", i);
                         if (eChunk == null) continue;

@@ -38,15 +38,11 @@ namespace Roadrunner.Parameters
             writer.SetDouble(key + "_T1", interval.T1);
         }
 
-        /// <summary>
-        /// The locals are named opposite to their keys, but the value read from _T0 is still passed
-        /// first, so the interval order is preserved.
-        /// </summary>
         public static Interval ReadInterval(GH_IReader reader, string key)
         {
-            double t1 = reader.GetDouble(key + "_T0");
-            double t0 = reader.GetDouble(key + "_T1");
-            return new Interval(t1, t0);
+            double t0 = reader.GetDouble(key + "_T0");
+            double t1 = reader.GetDouble(key + "_T1");
+            return new Interval(t0, t1);
         }
 
         public static void WritePoint(GH_IWriter writer, string key, Point3d pt)

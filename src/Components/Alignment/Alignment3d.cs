@@ -67,17 +67,17 @@ namespace Roadrunner.Components.Alignment
                 return;
             }
 
-            var _3dCurve = goo.Value.Create3dCurve_Math(profileGoo.Value, distance);
+            var result = goo.Value.Create3dCurve_Math(profileGoo.Value, distance);
             // A null PolylineCurve signals failure. The result's own message level and text are
             // reported instead of being replaced here.
-            if (_3dCurve.PolylineCurve == null)
+            if (result.PolylineCurve == null)
             {
-                AddRuntimeMessage(_3dCurve.MessageLevel, _3dCurve.ErrorMessage);
+                AddRuntimeMessage(result.MessageLevel, result.ErrorMessage);
                 return;
             }
 
-            DA.SetData(0, _3dCurve.PolylineCurve);
-            DA.SetData(1, _3dCurve.Curve3d);
+            DA.SetData(0, result.PolylineCurve);
+            DA.SetData(1, result.Curve3d);
         }
 
         public override GH_Exposure Exposure => GH_Exposure.primary;

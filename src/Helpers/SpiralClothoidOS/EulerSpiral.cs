@@ -57,12 +57,12 @@ namespace Roadrunner.Helpers.SpiralClothoidOS
                 }
                 else
                 {
-                    double sqrtTwoDivPiGammaAbs = Math.Sqrt(Math.PI * Math.Abs(_gamma));
+                    double sqrtPiGammaAbs = Math.Sqrt(Math.PI * Math.Abs(_gamma));
                     // Substituting u = (kappa0 + gamma*s)/sqrt(pi*|gamma|) turns the heading into
                     // sign(gamma)*pi*u²/2 plus a constant, which the normalised Fresnel integrals
                     // handle.
-                    double fresnelArgEnd = (kappa0 + _gamma * singleS) / sqrtTwoDivPiGammaAbs;
-                    double fresnelArgStart = kappa0 / sqrtTwoDivPiGammaAbs;
+                    double fresnelArgEnd = (kappa0 + _gamma * singleS) / sqrtPiGammaAbs;
+                    double fresnelArgStart = kappa0 / sqrtPiGammaAbs;
 
                     Complex fresnelApprox = FresnelCS(fresnelArgEnd);
                     Complex fresnel0 = FresnelCS(fresnelArgStart);
@@ -98,40 +98,38 @@ namespace Roadrunner.Helpers.SpiralClothoidOS
                 double t3 = t2 * t;
                 double piDiv2 = Math.PI / 2;
                 double piDiv2Squared = piDiv2 * piDiv2;
-                double CS = t;
+                double C = t;
                 double S = t3 * piDiv2 / 3.0;
                 double carry1 = t;
                 double carry2 = t3 * piDiv2;
-                double cube = t2 * t2;
+                double t4 = t2 * t2;
                 double k;
                 // The loop stops after 40 terms or once both terms fall below 1e-15.
                 for (int i = 1; i <= 40; i++)
                 {
                     k = 2.0 * i;
-                    carry1 *= -piDiv2Squared * cube / k / (k - 1.0);
+                    carry1 *= -piDiv2Squared * t4 / k / (k - 1.0);
                     double carry1Div4k1 = carry1 / (4 * i + 1);
-                    carry2 *= -piDiv2Squared * cube / k / (k + 1.0);
+                    carry2 *= -piDiv2Squared * t4 / k / (k + 1.0);
                     double carry2Div4k3 = carry2 / (4 * i + 3);
-                    CS += carry1Div4k1;
+                    C += carry1Div4k1;
                     S += carry2Div4k3;
                     if (Math.Abs(carry1Div4k1) < 1.0e-15 && Math.Abs(carry2Div4k3) < 1.0e-15) break;
                 }
 
-                return new Complex(CS, S);
+                return new Complex(C, S);
             }
 
-            double t2Even = t * t;
+            double tSquared = t * t;
             double halfPi = Math.PI / 2;
-            double time = halfPi * t2Even;
-            double sinTime = Math.Sin(time);
-            double cosTime = Math.Cos(time);
-            double sumBase = Math.PI * Math.PI * t2Even * t2Even;
-            double cNext = 0.0;
-            double sNext = 0.0;
+            double angle = halfPi * tSquared;
+            double sinAngle = Math.Sin(angle);
+            double cosAngle = Math.Cos(angle);
+            double sumBase = Math.PI * Math.PI * tSquared * tSquared;
             double carry1e = 1 / (Math.PI * t);
-            double carry2e = 1 / (Math.PI * Math.PI * t2Even * t);
-            cNext = carry1e;
-            sNext = carry2e;
+            double carry2e = 1 / (Math.PI * Math.PI * tSquared * t);
+            double cNext = carry1e;
+            double sNext = carry2e;
             for (int i = 1; i <= 30; i++)
             {
                 double cPrev = carry1e;
@@ -147,8 +145,8 @@ namespace Roadrunner.Helpers.SpiralClothoidOS
 
             // The asymptotic form expresses C and S as 0.5 plus auxiliary terms times sin and cos
             // of pi*t²/2.
-            double c = 0.5 + cNext * sinTime - sNext * cosTime;
-            double s = 0.5 - cNext * cosTime - sNext * sinTime;
+            double c = 0.5 + cNext * sinAngle - sNext * cosAngle;
+            double s = 0.5 - cNext * cosAngle - sNext * sinAngle;
 
             return new Complex(c, s);
         }

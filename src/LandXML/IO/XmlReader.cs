@@ -177,13 +177,13 @@ public class XmlReader
                                 var staBackAttribute = element.Attribute("staBack");
                                 double? staBackValue = staBackAttribute != null ? (double?)staBackAttribute : null;
                                 var staIncrementAttribute = element.Attribute("staIncrement");
-                                var increment = staIncrementAttribute == null ||
+                                var isIncreasing = staIncrementAttribute == null ||
                                                 staIncrementAttribute.Value != "decreasing";
                                 staEquations.Add(new StaEquation(
                                     (double)staAheadAttribute,
                                     (double)staInternalAttribute,
                                     staBackValue,
-                                    increment
+                                    isIncreasing
                                 ));
                             }
                         }
@@ -227,9 +227,9 @@ public class XmlReader
                                 }
 
                                 // rotate it by 90 degree at origin, so it is lined up with buildings and surface
-                                var origin = new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.ZAxis);
+                                var profilePlane = new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.ZAxis);
 
-                                var rotationXform = Transform.PlaneToPlane(Plane.WorldXY, origin);
+                                var rotationXform = Transform.PlaneToPlane(Plane.WorldXY, profilePlane);
                                 profileGeom.Transform(rotationXform);
 
                                 lXmlProfile.StartEndStation = new Interval(profileGeom.PointAtStart.X,
@@ -242,9 +242,9 @@ public class XmlReader
 
                                 lXmlProfilesList.Add(new LXmlProfileChecker(lXmlProfile, null));
                             }
-                            catch (Exception profileEl)
+                            catch (Exception ex)
                             {
-                                lXmlProfilesList.Add(new LXmlProfileChecker(null, profileEl.Message));
+                                lXmlProfilesList.Add(new LXmlProfileChecker(null, ex.Message));
                             }
                         }
 
@@ -258,9 +258,9 @@ public class XmlReader
                     // all good if we reach this point in the try block, so flag a successful check and the alignment object
                     lXmlAlignmentsList.Add(new LXmlAlignmentChecker(lXmlAlignment, null));
                 }
-                catch (Exception alignmentEl)
+                catch (Exception ex)
                 {
-                    lXmlAlignmentsList.Add(new LXmlAlignmentChecker(null, alignmentEl.Message));
+                    lXmlAlignmentsList.Add(new LXmlAlignmentChecker(null, ex.Message));
                 }
             }
 
@@ -312,9 +312,9 @@ public class XmlReader
 
                     lXmlSurfacesList.Add(new LXmlSurfaceChecker(lXmlSurface, null));
                 }
-                catch (Exception surfaceEl)
+                catch (Exception ex)
                 {
-                    lXmlSurfacesList.Add(new LXmlSurfaceChecker(null, surfaceEl.Message));
+                    lXmlSurfacesList.Add(new LXmlSurfaceChecker(null, ex.Message));
                 }
             }
 
