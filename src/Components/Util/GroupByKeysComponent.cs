@@ -48,7 +48,7 @@ namespace Roadrunner.Components.Util
         {
             ClearRuntimeMessages();
 
-            // 1. Extract Primary Key List as a Tree
+            // Extract Primary Key List as a Tree
             GH_Structure<GH_String> keysTree;
             var extraTrees = new List<GH_Structure<IGH_Goo>>();
 
@@ -78,7 +78,7 @@ namespace Roadrunner.Components.Util
 
             bool mismatchFound = false;
 
-            // 2. Iterate through each identified branch in the Keys tree
+            // Iterate through each identified branch in the Keys tree
             for (int b = 0; b < keysTree.Paths.Count; b++)
             {
                 GH_Path path = keysTree.Paths[b];
@@ -155,7 +155,7 @@ namespace Roadrunner.Components.Util
                         var extraTree = extraTrees[e];
                         IGH_Goo extraItem = null;
 
-                        // Because we validated the branch existence and counts in Pass 1, 
+                        // Because we validated the branch existence and counts in the validation pass, 
                         // we can safely assume the indices match the loop index 'j'.
                         if (!extraTree.IsEmpty && extraTree.Paths.Count > b)
                         {
@@ -173,7 +173,7 @@ namespace Roadrunner.Components.Util
                 }
             }
 
-            // 3. Handle Tree Mismatch Exception and Output
+            // Handle Tree Mismatch Exception and Output
             if (mismatchFound)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning,

@@ -8,14 +8,14 @@ namespace Roadrunner.Helpers.SpiralClothoidOS
     [Serializable]
     public class Point2D
     {
-        //
-        // Summary:
-        //     Gets or sets the distance on the x-axis from the origin to this point.
+        /// <summary>
+        /// Gets or sets the distance on the x-axis from the origin to this point.
+        /// </summary>
         public double X { get; set; }
 
-        //
-        // Summary:
-        //     Gets or sets the distance on the y-axis from the origin to this point.
+        /// <summary>
+        /// Gets or sets the distance on the y-axis from the origin to this point.
+        /// </summary>
         public double Y { get; set; }
 
         public Point2D(double x, double y)

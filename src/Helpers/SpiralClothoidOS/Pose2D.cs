@@ -9,19 +9,19 @@ namespace Roadrunner.Helpers.SpiralClothoidOS
     [Serializable]
     public class Pose2D
     {
-        //
-        // Summary:
-        //     Gets or sets the 2D x location of this Pose2D.
+        /// <summary>
+        /// Gets or sets the 2D x location of this Pose2D.
+        /// </summary>
         public double X { get; set; }
 
-        //
-        // Summary:
-        //     Gets or sets the 2D y location of this Pose2D.
+        /// <summary>
+        /// Gets or sets the 2D y location of this Pose2D.
+        /// </summary>
         public double Y { get; set; }
 
-        //
-        // Summary:
-        //     Gets or sets the direction of this Pose2D.
+        /// <summary>
+        /// Gets or sets the direction of this Pose2D.
+        /// </summary>
         public double Direction { get; set; }
 
         public Pose2D(double x, double y, double direction)

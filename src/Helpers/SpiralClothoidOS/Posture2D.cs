@@ -9,24 +9,24 @@ namespace Roadrunner.Helpers.SpiralClothoidOS
     [Serializable]
     public class Posture2D
     {
-        //
-        // Summary:
-        //     Gets or sets the 2D x location of this Posture2D object.
+        /// <summary>
+        /// Gets or sets the 2D x location of this Posture2D object.
+        /// </summary>
         public double X { get; set; }
 
-        //
-        // Summary:
-        //     Gets or sets the 2D y location of this Posture2D object.
+        /// <summary>
+        /// Gets or sets the 2D y location of this Posture2D object.
+        /// </summary>
         public double Y { get; set; }
 
-        //
-        // Summary:
-        //     Gets or sets the direction of this Posture2D.
+        /// <summary>
+        /// Gets or sets the direction of this Posture2D.
+        /// </summary>
         public double Direction { get; set; }
 
-        //
-        // Summary:
-        //     Gets or sets the curvature of this Posture2D.
+        /// <summary>
+        /// Gets or sets the curvature of this Posture2D.
+        /// </summary>
         public double Curvature { get; set; }
 
         public Posture2D(double x, double y, double direction, double curvature)
