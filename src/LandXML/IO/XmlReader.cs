@@ -178,7 +178,7 @@ public class XmlReader
                                 double? staBackValue = staBackAttribute != null ? (double?)staBackAttribute : null;
                                 var staIncrementAttribute = element.Attribute("staIncrement");
                                 var isIncreasing = staIncrementAttribute == null ||
-                                                staIncrementAttribute.Value != "decreasing";
+                                                   staIncrementAttribute.Value != "decreasing";
                                 staEquations.Add(new StaEquation(
                                     (double)staAheadAttribute,
                                     (double)staInternalAttribute,
